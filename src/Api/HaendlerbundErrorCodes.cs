@@ -1,0 +1,35 @@
+namespace MelveVo.Plugin.Misc.HandlerbundLegalTexts.Api;
+
+public static class HaendlerbundErrorCodes
+{
+    public static readonly string[] ApiCodes =
+    [
+        "SHOP_NOT_FOUND",
+        "WRONG_API_KEY",
+        "DOCUMENT_NOT_AVAILABLE",
+        "LANG_NOT_AVAILABLE",
+        "DOCUMENT_AVAILABLE"
+    ];
+
+    public const string ShopNotFound = "SHOP_NOT_FOUND";
+    public const string WrongApiKey = "WRONG_API_KEY";
+    public const string DocumentNotAvailable = "DOCUMENT_NOT_AVAILABLE";
+    public const string LangNotAvailable = "LANG_NOT_AVAILABLE";
+    public const string DocumentAvailable = "DOCUMENT_AVAILABLE";
+    public const string HttpError = "HttpError";
+    public const string Timeout = "Timeout";
+    public const string NetworkError = "NetworkError";
+    public const string InvalidResponse = "InvalidResponse";
+    public const string ResponseTooShort = "ResponseTooShort";
+    public const string NoAccessToken = "NoAccessToken";
+    public const string LicenseExpired = "LicenseExpired";
+
+    public static bool IsApiCode(string? body)
+        => !string.IsNullOrEmpty(body) && ApiCodes.Contains(body, StringComparer.Ordinal);
+
+    public static bool IsTransportError(string errorCode)
+        => errorCode == HttpError || errorCode == Timeout || errorCode == NetworkError;
+
+    public static bool IsCredentialError(string errorCode)
+        => errorCode == NoAccessToken || errorCode == LicenseExpired;
+}
