@@ -17,6 +17,7 @@ public static class HandlerbundLegalTextsDefaults
     public const string UserAgent = "MelveVo-nopCommerce-HandlerbundLegalTexts/1.00";
     public const string DemoToken = "demo";
     public const string GermanLanguageCode = "de";
+    public const string MenuKey = "Handlerbund";
 
     public const string DefaultClassesCss =
         ".Haendlerbund_Rechtstext_Titel{font-size:18px}" +
@@ -44,6 +45,15 @@ public static class HandlerbundLegalTextsDefaults
     public const string HideLogSearchBlockAttribute = "MelveVo.HandlerbundLegalTexts.Log.HideSearchBlock";
     public const string HideHistorySearchBlockAttribute = "MelveVo.HandlerbundLegalTexts.History.HideSearchBlock";
     public const string HideTopicBlockAttribute = "MelveVo.HandlerbundLegalTexts.Topic.HideBlock";
+
+    public static class LocaleKeys
+    {
+        public const string AdminMenuItem = "Admin.MelveVo.Plugin.Misc.HandlerbundLegalTexts.Menu.Item";
+        public const string AdminMenuSyncProducts = "Admin.MelveVo.Plugin.Misc.HandlerbundLegalTexts.Menu.History";
+        public const string AdminOverview = "Admin.MelveVo.Plugin.Misc.HandlerbundLegalTexts.Menu.Log";
+        public const string AdminMenuSettings = "Admin.MelveVo.Plugin.Misc.HandlerbundLegalTexts.Menu.Configure";
+        public const string LogMessageTopicMissing = "Admin.MelveVo.Plugin.Misc.HandlerbundLegalTexts.Log.TopicMissing";
+    }
 
     public static readonly TimeSpan[] RetryDelays = { TimeSpan.FromSeconds(2), TimeSpan.FromSeconds(5) };
 

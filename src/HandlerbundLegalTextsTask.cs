@@ -83,7 +83,7 @@ public class HandlerbundLegalTextsTask : IScheduleTask
 
         try
         {
-            await _syncService.SynchronizeAsync(source: HbRunSource.Task);
+            await _syncService.SynchronizeAsync(scope: null, source: HbRunSource.Task);
         }
         catch (Exception ex)
         {

@@ -23,6 +23,9 @@ public static class HaendlerbundErrorCodes
     public const string ResponseTooShort = "ResponseTooShort";
     public const string NoAccessToken = "NoAccessToken";
     public const string LicenseExpired = "LicenseExpired";
+    public const string MissingApiEndpoint = "MissingApiEndpoint";
+    public const string NoDocumentsReturned = "NoDocumentsReturned";
+    public const string LoginFailed = "LoginFailed";
 
     public static bool IsApiCode(string? body)
         => !string.IsNullOrEmpty(body) && ApiCodes.Contains(body, StringComparer.Ordinal);

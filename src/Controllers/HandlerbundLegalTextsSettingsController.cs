@@ -174,7 +174,7 @@ namespace MelveVo.Plugin.Misc.HandlerbundLegalTexts.Controllers
             await _staticCacheManager.RemoveAsync(NopSettingsDefaults.SettingsAllAsDictionaryCacheKey);
 
             //@formatter:off
-            var _Documents = model.Documents;
+            IEnumerable<HbDocumentModel> _Documents = model.Documents;
             _Documents = (_Documents ?? Enumerable.Empty<HbDocumentModel>());
             foreach (var docModel in _Documents)
             //@formatter:on
@@ -238,7 +238,7 @@ namespace MelveVo.Plugin.Misc.HandlerbundLegalTexts.Controllers
         private async Task ValidateModelAsync(MelveVo.Plugin.Misc.HandlerbundLegalTexts.Models.ConfigurationModel model)
         {
             model.AccessToken = model.AccessToken?.Trim() ?? string.Empty;
-            if (model.AccessToken.Length > 0 && !AccessTokenPattern.IsMatch(model.AccessToken))
+            if (model.AccessToken.Length > 0 && !HaendlerbundDemoData.IsDemoToken(model.AccessToken) && !AccessTokenPattern.IsMatch(model.AccessToken))
             {
                 ModelState.AddModelError("AccessToken", await GetResourceFormatAsync("Config.AccessToken.Invalid"));
             }

@@ -33,12 +33,12 @@ public class HandlerbundModelFactory : IHandlerbundModelFactory
     /// <summary>
     /// Schedule task type.
     /// </summary>
-    private const string TASK_TYPE = "MelveVo.Plugin.Misc.HandlerbundLegalTexts.Services.HandlerbundSyncTask";
+    private const string TASK_TYPE = HandlerbundLegalTextsDefaults.TaskType;
 
     /// <summary>
     /// Customer attribute for a hidden topic info block.
     /// </summary>
-    private const string COOKIE_BLOCK_HIDE = "HandlerbundLegalTexts.HideTopicInfoBlock";
+    private const string COOKIE_BLOCK_HIDE = HandlerbundLegalTextsDefaults.HideTopicBlockAttribute;
 
     #endregion Constants
 
@@ -469,8 +469,8 @@ public class HandlerbundModelFactory : IHandlerbundModelFactory
         var createdFromUtc = searchModel.CreatedFrom is null ? null : (DateTime?)_dateTimeHelper.ConvertToUtcTime(searchModel.CreatedFrom.Value, timeZone);
         var createdToUtc = searchModel.CreatedTo is null ? null : (DateTime?)_dateTimeHelper.ConvertToUtcTime(searchModel.CreatedTo.Value, timeZone).AddDays(1);
         var logItems = await _hbLogService.SearchAsync(
-            createdFrom: createdFromUtc,
-            createdTo: createdToUtc,
+            createdFromUtc: createdFromUtc,
+            createdToUtc: createdToUtc,
             storeId: searchModel.StoreId > 0 ? searchModel.StoreId : null,
             logTypeId: searchModel.LogTypeId > 0 ? searchModel.LogTypeId : null,
             logLevelId: searchModel.LogLevelId > 0 ? searchModel.LogLevelId : null,

@@ -37,8 +37,8 @@ public class AdminMenuCreatedEventConsumer : IConsumer<AdminMenuCreatedEvent>
             companyNode = new AdminMenuItem
             {
                 Visible = true,
-                SystemName = Defaults.Constants.MenuKey,
-                Title = Defaults.Constants.MenuKey,
+                SystemName = HandlerbundLegalTextsDefaults.MenuKey,
+                Title = HandlerbundLegalTextsDefaults.MenuKey,
                 IconClass = "far fa-circle"
             };
 
@@ -47,7 +47,7 @@ public class AdminMenuCreatedEventConsumer : IConsumer<AdminMenuCreatedEvent>
 
         var pluginMenuItem = new AdminMenuItem
         {
-            Title = await _localizationService.GetResourceAsync(Defaults.LocaleKeys.AdminMenuItem),
+            Title = await _localizationService.GetResourceAsync(HandlerbundLegalTextsDefaults.LocaleKeys.AdminMenuItem),
             Visible = true,
             SystemName = "ZENDATRA.HandlerbundLegalTexts",
             IconClass = "far fa-dot-circle"
@@ -58,8 +58,8 @@ public class AdminMenuCreatedEventConsumer : IConsumer<AdminMenuCreatedEvent>
 
         pluginMenuItem.ChildNodes.Add(new AdminMenuItem
         {
-            Title = await _localizationService.GetResourceAsync(Defaults.LocaleKeys.AdminMenuSyncProducts),
-            Url = "/Admin/MelveVo/HaendlerbundLegalTexts/SyncProducts",
+            Title = await _localizationService.GetResourceAsync(HandlerbundLegalTextsDefaults.LocaleKeys.AdminMenuSyncProducts),
+            Url = "/Admin/HandlerbundLegalTextsHistory/List",
             Visible = true,
             SystemName = "ZENDATRA.HaendlerbundActivity.SyncProducts",
             IconClass = "far fa-circle"
@@ -67,8 +67,8 @@ public class AdminMenuCreatedEventConsumer : IConsumer<AdminMenuCreatedEvent>
 
         pluginMenuItem.ChildNodes.Add(new AdminMenuItem
         {
-            Title = await _localizationService.GetResourceAsync(Defaults.LocaleKeys.AdminOverview),
-            Url = "/Admin/MelveVo/HaendlerbundLegalTexts/Index",
+            Title = await _localizationService.GetResourceAsync(HandlerbundLegalTextsDefaults.LocaleKeys.AdminOverview),
+            Url = "/Admin/HandlerbundLegalTextsLog/List",
             Visible = true,
             SystemName = "ZENDATRA.HaendlerbundActivity.Index",
             IconClass = "far fa-circle"
@@ -76,8 +76,8 @@ public class AdminMenuCreatedEventConsumer : IConsumer<AdminMenuCreatedEvent>
 
         pluginMenuItem.ChildNodes.Add(new AdminMenuItem
         {
-            Title = await _localizationService.GetResourceAsync(Defaults.LocaleKeys.AdminMenuSettings),
-            Url = "/Admin/MelveVo/HaendlerbundLegalTexts/ConfigureSettings",
+            Title = await _localizationService.GetResourceAsync(HandlerbundLegalTextsDefaults.LocaleKeys.AdminMenuSettings),
+            Url = "/Admin/HandlerbundLegalTextsSettings/Configure",
             Visible = true,
             SystemName = "ZENDATRA.HaendlerbundActivity.Settings",
             IconClass = "far fa-circle"

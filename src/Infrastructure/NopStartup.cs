@@ -38,7 +38,7 @@ public class NopStartup : INopStartup
         services.AddScoped<TestDataPlugin>();
 
         // Logger
-        services.AddScoped<ZENDATRALogger>(_ => new ZENDATRALogger(true));
+        services.AddScoped<FNSLogger>(_ => new FNSLogger(true));
     }
 
     /// <summary>

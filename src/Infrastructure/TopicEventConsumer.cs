@@ -42,7 +42,7 @@ public class TopicEventConsumer : IConsumer<EntityDeletedEvent<Topic>>
             if (documents.Count == 0)
                 return;
 
-            var message = await _localizationService.GetResourceAsync(Defaults.LocaleKeys.LogMessageTopicMissing);
+            var message = await _localizationService.GetResourceAsync(HandlerbundLegalTextsDefaults.LocaleKeys.LogMessageTopicMissing);
 
             foreach (var document in documents)
             {

@@ -235,7 +235,7 @@ public class HandlerbundSyncService : IHandlerbundSyncService
         }
         else if (HaendlerbundErrorCodes.IsTransportError(languagesResult.ErrorCode)
             || HaendlerbundErrorCodes.IsCredentialError(languagesResult.ErrorCode)
-            || languagesResult.ErrorCode == HaendlerbundErrorCodes.Unknown)
+            || languagesResult.ErrorCode == HaendlerbundErrorCodes.InvalidResponse)
         {
             result.Failed++;
             var languageMessage = await GetErrorMessageAsync(languagesResult.ErrorCode, languagesResult.HttpStatus);
@@ -249,7 +249,7 @@ public class HandlerbundSyncService : IHandlerbundSyncService
         else
         {
             // The language set could not be read - the German text is still transferred.
-            available = new List<string> { HandlerbundLegalTextsDefaults.LanguageGerman };
+            available = new List<string> { HandlerbundLegalTextsDefaults.GermanLanguageCode };
             await LogAsync(scope, HbLogType.TextTransfer, HbLogLevel.Warning, source,
                 await GetErrorMessageAsync(languagesResult.ErrorCode, languagesResult.HttpStatus), languagesResult.GetDetails(), document, topicId: topic.Id);
         }
@@ -259,7 +259,7 @@ public class HandlerbundSyncService : IHandlerbundSyncService
         // The configured primary language if the document offers it, else German.
         var primary = NormalizeLanguageCode(settings.PrimaryLanguageCode);
         if (primary == null || !available.Contains(primary))
-            primary = HandlerbundLegalTextsDefaults.LanguageGerman;
+            primary = HandlerbundLegalTextsDefaults.GermanLanguageCode;
 
         // The transfer targets: the primary language first (LanguageId 0), then the languages that both
         // the document and this shop offer.
@@ -298,7 +298,7 @@ public class HandlerbundSyncService : IHandlerbundSyncService
             {
                 cleaned = HbHtmlCleaner.Clean(downloadResult.Body);
                 if (HbHtmlCleaner.IsFullPage(cleaned))
-                    rejectionCode = HaendlerbundErrorCodes.Unknown;
+                    rejectionCode = HaendlerbundErrorCodes.InvalidResponse;
                 else if (HbHtmlCleaner.VisibleLength(cleaned) < 100)
                     rejectionCode = HaendlerbundErrorCodes.ResponseTooShort;
             }
@@ -415,7 +415,7 @@ public class HandlerbundSyncService : IHandlerbundSyncService
 
         if (string.IsNullOrWhiteSpace(settings.AccessToken))
         {
-            var missingMessage = await GetErrorMessageAsync(HaendlerbundErrorCodes.MissingAccessToken);
+            var missingMessage = await GetErrorMessageAsync(HaendlerbundErrorCodes.NoAccessToken);
             return (false, missingMessage, null);
         }
 
@@ -445,8 +445,8 @@ public class HandlerbundSyncService : IHandlerbundSyncService
 
         if (string.IsNullOrWhiteSpace(settings.AccessToken))
         {
-            var missingMessage = await GetErrorMessageAsync(HaendlerbundErrorCodes.MissingAccessToken);
-            return (false, missingMessage, 0, HaendlerbundErrorCodes.MissingAccessToken);
+            var missingMessage = await GetErrorMessageAsync(HaendlerbundErrorCodes.NoAccessToken);
+            return (false, missingMessage, 0, HaendlerbundErrorCodes.NoAccessToken);
         }
 
         var apiResult = await _apiClient.GetDocumentsAsync(GetApiUrl(settings), GetApiKey(settings), settings.AccessToken.Trim());
@@ -552,7 +552,7 @@ public class HandlerbundSyncService : IHandlerbundSyncService
         if (!string.IsNullOrEmpty(licenseError))
         {
             result.Errors.Add(licenseError);
-            await LogAsync(scope ?? 0, HbLogType.Task, HbLogLevel.Error, source, await GetErrorMessageAsync(HaendlerbundErrorCodes.LicenseMissing), licenseError);
+            await LogAsync(scope ?? 0, HbLogType.Task, HbLogLevel.Error, source, await GetErrorMessageAsync(HaendlerbundErrorCodes.LicenseExpired), licenseError);
             return result;
         }
 
@@ -583,7 +583,7 @@ public class HandlerbundSyncService : IHandlerbundSyncService
                     // On credential or transport errors the text requests would fail as well.
                     if (HaendlerbundErrorCodes.IsCredentialError(refresh.ApiResponse)
                         || HaendlerbundErrorCodes.IsTransportError(refresh.ApiResponse)
-                        || refresh.ApiResponse == HaendlerbundErrorCodes.AuthError)
+                        || refresh.ApiResponse == HaendlerbundErrorCodes.LoginFailed)
                         continue;
                 }
 
@@ -695,7 +695,7 @@ public class HandlerbundSyncService : IHandlerbundSyncService
             var languages = await _languageService.GetAllLanguagesAsync(showHidden: true, storeId: 0);
             foreach (var language in languages)
             {
-                var languageTitle = NormalizeLanguageCode(language.UniqueSeoCode) == HandlerbundLegalTextsDefaults.LanguageGerman
+                var languageTitle = NormalizeLanguageCode(language.UniqueSeoCode) == HandlerbundLegalTextsDefaults.GermanLanguageCode
                     ? known.GermanTitle
                     : known.EnglishTitle;
 
@@ -782,12 +782,12 @@ public class HandlerbundSyncService : IHandlerbundSyncService
     {
         return errorCode switch
         {
-            HaendlerbundErrorCodes.MissingAccessToken => await GetResourceAsync("LicenseRequired"),
+            HaendlerbundErrorCodes.NoAccessToken => await GetResourceAsync("LicenseRequired"),
             HaendlerbundErrorCodes.MissingApiEndpoint => await GetResourceAsync("ApiUrlRequired"),
-            HaendlerbundErrorCodes.TransportError => await GetResourceAsync("HttpError", httpStatus),
-            HaendlerbundErrorCodes.ConnectionTimeout => await GetResourceAsync("Timeout"),
+            HaendlerbundErrorCodes.HttpError => await GetResourceAsync("HttpError", httpStatus),
+            HaendlerbundErrorCodes.Timeout => await GetResourceAsync("Timeout"),
             HaendlerbundErrorCodes.LoginFailed => await GetResourceAsync("LoginFailed"),
-            HaendlerbundErrorCodes.LicenseMissing => await GetResourceAsync("LicenseMissing"),
+            HaendlerbundErrorCodes.LicenseExpired => await GetResourceAsync("LicenseMissing"),
             HaendlerbundErrorCodes.NoDocumentsReturned => await GetResourceAsync("NoDocuments"),
             _ => errorCode
         };

@@ -23,12 +23,12 @@ public interface IHandlerbundSyncService
     /// <summary>
     /// Test the connection to the service and report the version
     /// </summary>
-    Task<(bool Success, string Message, string Version)> TestConnectionAsync(int scope);
+    Task<(bool Success, string Message, string Details)> TestConnectionAsync(int scope);
 
     /// <summary>
     /// Refresh the offered document list
     /// </summary>
-    Task<(bool Success, string Message, int Count, string ErrorCode)> RefreshDocumentsAsync(int scope, HbRunSource source);
+    Task<(bool Success, string Message, int Count, string ApiResponse)> RefreshDocumentsAsync(int scope, HbRunSource source);
 
     /// <summary>
     /// Perform the synchronization for one scope or for every scope
