@@ -19,6 +19,7 @@ namespace MelveVo.Plugin.Misc.HandlerbundLegalTexts.Services
         private const RegexOptions DefaultOptions = RegexOptions.IgnoreCase | RegexOptions.Compiled | RegexOptions.Singleline;
 
         private static readonly Regex FullBreakTag = new Regex(@"<\s*br\s*/?\s*>", DefaultOptions);
+        private static readonly Regex AnyTag = new Regex(@"<[^>]*>", DefaultOptions);
         private static readonly Regex WhitespaceRun = new Regex(@"\s+", DefaultOptions);
         private static readonly Regex DocumentTag = new Regex(@"<\s*(html|head|body)\s*[>/]", DefaultOptions);
         private static readonly Regex NumericEntity = new Regex(@"&#x([0-9a-f]+);|&#(0*\d+);", RegexOptions.Compiled);
@@ -149,7 +150,7 @@ namespace MelveVo.Plugin.Misc.HandlerbundLegalTexts.Services
             if (string.IsNullOrEmpty(html))
                 return 0;
 
-            string withBreaks = WebUtility.HtmlDecode(FullBreakTag.Replace(html, " "));
+            string withBreaks = WebUtility.HtmlDecode(AnyTag.Replace(FullBreakTag.Replace(html, " "), string.Empty));
             return WhitespaceRun.Replace(withBreaks, " ").Trim().Length;
         }
 
