@@ -53,13 +53,20 @@ public class PagesHostTests(HostFixture host) : HostTest(host)
         Assert.Equal(0, (await LogAsync()).GetArrayLength());
     }
 
+    /// <summary>The debug log file's text; without a file the action leads back to the configuration page.</summary>
+    private async Task<string> LogFileAsync()
+    {
+        var response = await Client.GetAsync(Settings + "GetLogFile");
+        return response.Content.Headers.ContentType!.MediaType == "text/xml" ? await response.Content.ReadAsStringAsync() : string.Empty;
+    }
+
     [Fact]
     public async Task DebugLogFile_IsWrittenOnlyWithDebugInfo_DownloadedAndCleared()
     {
         await SetUpPrivacyAsync();
         await PostAsync(Settings + "ClearLogFile");
         await SyncAsync();
-        Assert.Empty(await Client.GetByteArrayAsync(Settings + "GetLogFile"));
+        Assert.Empty(await LogFileAsync());
 
         await ConfigureAsync(changes: new Dictionary<string, string> { ["showDebugInfo"] = "true" });
         await SyncAsync();
@@ -70,7 +77,7 @@ public class PagesHostTests(HostFixture host) : HostTest(host)
         Assert.Contains("<entry date=", await response.Content.ReadAsStringAsync());
         Assert.Contains("Synchronization finished", await response.Content.ReadAsStringAsync());
         await PostAsync(Settings + "ClearLogFile");
-        Assert.Empty(await Client.GetByteArrayAsync(Settings + "GetLogFile"));
+        Assert.Empty(await LogFileAsync());
     }
 
     [Fact]
