@@ -21,7 +21,7 @@ public interface IHandlerbundSyncService
     Task<int> GetEffectiveScopeAsync(int storeScope);
 
     /// <summary>
-    /// Test the connection to the service and report the version
+    /// Test the connection to the service and report the details of its answer
     /// </summary>
     Task<(bool Success, string Message, string Details)> TestConnectionAsync(int scope);
 
