@@ -67,7 +67,7 @@ public class HaendlerbundApiClient
     /// and reads the answer; the demo token is answered from <see cref="HaendlerbundDemoData"/>
     /// </summary>
     private async Task<HaendlerbundApiResult> SendAsync(string action, string apiUrl, string apiKey, string accessToken,
-        string documentId, string languageCode, HbTextMode textMode, Func<HaendlerbundApiResult, string> demoAnswer)
+        string documentId, string languageCode, HbTextMode textMode, Func<string> demoAnswer)
     {
         var result = new HaendlerbundApiResult { Request = $"{action} {documentId} {languageCode}".Trim() };
 
@@ -77,7 +77,7 @@ public class HaendlerbundApiClient
         if (HaendlerbundDemoData.IsDemoToken(accessToken))
         {
             result.HttpStatus = 200;
-            return Read(action, result, demoAnswer(result));
+            return Read(action, result, demoAnswer());
         }
 
         if (!IsValidApiUrl(apiUrl))
@@ -184,18 +184,18 @@ public class HaendlerbundApiClient
     /// <summary>Gets the documents offered to the shop</summary>
     public Task<HaendlerbundApiResult> GetDocumentsAsync(string apiUrl, string apiKey, string accessToken) =>
         SendAsync("documents", apiUrl, apiKey, accessToken, null, null, HbTextMode.Default,
-            _ => HaendlerbundDemoData.GetDocumentsJson());
+            HaendlerbundDemoData.GetDocumentsJson);
 
     /// <summary>Gets the languages of a document</summary>
     public Task<HaendlerbundApiResult> GetLanguagesAsync(string apiUrl, string apiKey, string accessToken, string documentId) =>
         SendAsync("languages", apiUrl, apiKey, accessToken, documentId, null, HbTextMode.Default,
-            _ => HaendlerbundDemoData.HasDocument(documentId) ? HaendlerbundDemoData.GetLanguagesJson() : HaendlerbundErrorCodes.DocumentNotAvailable);
+            () => HaendlerbundDemoData.HasDocument(documentId) ? HaendlerbundDemoData.GetLanguagesJson() : HaendlerbundErrorCodes.DocumentNotAvailable);
 
     /// <summary>Gets the text of a document in a language</summary>
     public Task<HaendlerbundApiResult> GetTextAsync(string apiUrl, string apiKey, string accessToken, string documentId,
         string languageCode, HbTextMode textMode) =>
         SendAsync("text", apiUrl, apiKey, accessToken, documentId, languageCode, textMode,
-            _ => !HaendlerbundDemoData.HasDocument(documentId) ? HaendlerbundErrorCodes.DocumentNotAvailable
+            () => !HaendlerbundDemoData.HasDocument(documentId) ? HaendlerbundErrorCodes.DocumentNotAvailable
                 : !HaendlerbundDemoData.HasLanguage(languageCode) ? HaendlerbundErrorCodes.LangNotAvailable
                 : HaendlerbundDemoData.GetText(documentId, languageCode, textMode));
 

@@ -70,11 +70,9 @@ public class HostData
     public ConcurrentDictionary<(string EntityName, int EntityId, string Key, int StoreId), string> Attributes { get; } = new();
     public List<(bool Success, string Message)> Notifications { get; } = [];
     public Customer Admin { get; } = new() { Id = 1 };
-    public int NextId;
+    private int _nextId = 100;
 
-    public HostData() => NextId = 100;
-
-    public int NewId() => Interlocked.Increment(ref NextId);
+    public int NewId() => Interlocked.Increment(ref _nextId);
 
     /// <summary>Stores a value as invariant text.</summary>
     public static string ToText(object value) => value switch

@@ -72,7 +72,6 @@ var app = builder.Build();
 EngineContext.Current.ServiceProvider = app.Services;
 EngineContext.Current.RequestServices = () => app.Services.GetRequiredService<IHttpContextAccessor>().HttpContext?.RequestServices;
 
-app.UseStaticFiles();
 app.UseRouting();
 
 // Stand-in of the Händlerbund interface: answers computed from the request and the data folder
