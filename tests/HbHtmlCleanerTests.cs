@@ -11,7 +11,8 @@ public class HbHtmlCleanerTests
         var cleaned = HbHtmlCleaner.Clean(
             "<p onclick=\"x()\" class=\"a\">Text<script>alert(1)</script><style>p{}</style></p>" +
             "<a href=\"javascript:alert(1)\">Link</a><a href=\"https://example.org/\">Ok</a>" +
-            "<form><b>inner</b></form>");
+            "<form action=\"https://example.org/send\"><b>inner</b></form><input type=\"checkbox\"> <b>after</b>" +
+            "<a href=\"data&colon;text/plain,a\">A</a><a href=\"&#100ata:text/plain,b\">B</a>");
 
         Assert.DoesNotContain("script", cleaned);
         Assert.DoesNotContain("alert", cleaned);
@@ -21,6 +22,10 @@ public class HbHtmlCleanerTests
         Assert.Contains("class=\"a\"", cleaned);
         Assert.Contains("href=\"https://example.org/\"", cleaned);
         Assert.Contains("&lt;b>inner&lt;/b>", cleaned);
+        Assert.DoesNotContain("form", cleaned);
+        Assert.DoesNotContain("input", cleaned);
+        Assert.Contains("<b>after</b>", cleaned);
+        Assert.DoesNotContain("text/plain", cleaned);
     }
 
     [Fact]

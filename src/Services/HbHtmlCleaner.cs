@@ -22,7 +22,7 @@ namespace MelveVo.Plugin.Misc.HandlerbundLegalTexts.Services
         private static readonly Regex AnyTag = new Regex(@"<[^>]*>", DefaultOptions);
         private static readonly Regex WhitespaceRun = new Regex(@"\s+", DefaultOptions);
         private static readonly Regex DocumentTag = new Regex(@"<\s*(html|head|body)\s*[>/]", DefaultOptions);
-        private static readonly Regex NumericEntity = new Regex(@"&#x([0-9a-f]+);|&#(0*\d+);", RegexOptions.Compiled);
+        private static readonly Regex NumericEntity = new Regex(@"&#x([0-9a-f]+);?|&#(0*\d+);?", RegexOptions.IgnoreCase | RegexOptions.Compiled);
 
         private static readonly HashSet<string> RawElements = new HashSet<string>(StringComparer.Ordinal) { "script", "style", "iframe", "noscript", "object", "embed" };
         private static readonly HashSet<string> RemoveElements = new HashSet<string>(StringComparer.Ordinal) { "form", "input", "textarea", "select", "button", "meta", "link", "template", "svg", "math", "frame", "frameset" };
@@ -80,16 +80,16 @@ namespace MelveVo.Plugin.Misc.HandlerbundLegalTexts.Services
                         continue;
                     }
 
-                    AppendCleanedTag(output, html, lt, tagEnd, tagName, attributes, selfClosing);
+                    if (!RemoveElements.Contains(canonical))
+                        AppendCleanedTag(output, html, lt, tagEnd, tagName, attributes, selfClosing);
                     i = tagEnd;
                     if (RemoveElements.Contains(canonical))
                     {
+                        // The element's tags go, its content stays as text; a void element (input, meta, link) has no closing tag and no content.
                         int closing = FindClosingTag(html, tagEnd, canonical);
-                        int contentEnd = closing < 0 ? length : closing;
+                        int contentEnd = closing < 0 ? tagEnd : closing;
                         output.Append(html.Substring(tagEnd, contentEnd - tagEnd).Replace("<", "&lt;", StringComparison.Ordinal));
-                        if (closing >= 0)
-                            output.Append("</").Append(tagName).Append('>');
-                        i = closing < 0 ? length : SkipPastCloseTag(html, closing);
+                        i = closing < 0 ? tagEnd : SkipPastCloseTag(html, closing);
                     }
                     continue;
                 }
@@ -215,6 +215,8 @@ namespace MelveVo.Plugin.Misc.HandlerbundLegalTexts.Services
             if (string.IsNullOrEmpty(value))
                 return string.Empty;
 
+            // Browsers also decode numeric references without ';' and the HTML5 names that can hide a scheme or url(, which HtmlDecode does not know.
+            value = value.Replace("&colon;", ":", StringComparison.Ordinal).Replace("&Tab;", "\t", StringComparison.Ordinal).Replace("&NewLine;", "\n", StringComparison.Ordinal).Replace("&lpar;", "(", StringComparison.Ordinal);
             string decoded = WebUtility.HtmlDecode(NumericEntity.Replace(value, match =>
             {
                 bool hex = match.Groups[1].Success;
