@@ -1,5 +1,5 @@
 /// <summary>
-/// Stands where the first commit's build resolved its hidden strings (see Controllers/*.decompiled.cs).
+/// Stands where the build resolved the code's hidden strings (see the log and history controllers).
 /// The strings are not decoded here: <see cref="auo"/> returns its first argument unchanged.
 /// </summary>
 internal static class a

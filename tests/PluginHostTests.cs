@@ -65,7 +65,7 @@ public class PluginHostTests(HostFixture host) : HostTest(host)
         foreach (var url in new[] { Settings + "Configure", "/Admin/HandlerbundLegalTextsLog/List", "/Admin/HandlerbundLegalTextsHistory/List" })
         {
             Assert.Contains($"href=\"{url}\"", menu);
-            // The log and history pages reach their controllers, whose view paths are hidden strings (see PLAN).
+            // The log and history pages reach their controllers, whose view paths are hidden strings (see README).
             Assert.NotEqual(System.Net.HttpStatusCode.NotFound, (await Client.GetAsync(url)).StatusCode);
         }
 
