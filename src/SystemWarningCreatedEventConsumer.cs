@@ -14,9 +14,9 @@ public class SystemWarningCreatedEventConsumer : IConsumer<SystemWarningCreatedE
 
     #region Ctor
 
-    public SystemWarningCreatedEventConsumer(TestDataPlugin vsn)
+    public SystemWarningCreatedEventConsumer(TestDataPlugin plugin)
     {
-        _plugin = vsn;
+        _plugin = plugin;
     }
 
     #endregion

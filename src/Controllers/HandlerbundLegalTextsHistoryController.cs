@@ -8,6 +8,7 @@ using MelveVo.Plugin.Misc.HandlerbundLegalTexts.Services;
 using Microsoft.AspNetCore.Mvc;
 using Nop.Services.Localization;
 using Nop.Services.Messages;
+using Nop.Services.Security;
 using Nop.Web.Areas.Admin.Controllers;
 using Nop.Web.Framework.Mvc.Filters;
 
@@ -27,14 +28,14 @@ public class HandlerbundLegalTextsHistoryController : BaseAdminController
 
 	private readonly TestDataPlugin _plugin;
 
-	public HandlerbundLegalTextsHistoryController(IHandlerbundModelFactory modelFactory, IHandlerbundSyncService syncService, IHbHistoryService historyService, ILocalizationService localizationService, INotificationService notificationService, TestDataPlugin vsn)
+	public HandlerbundLegalTextsHistoryController(IHandlerbundModelFactory modelFactory, IHandlerbundSyncService syncService, IHbHistoryService historyService, ILocalizationService localizationService, INotificationService notificationService, TestDataPlugin plugin)
 	{
 		_modelFactory = modelFactory;
 		_syncService = syncService;
 		_historyService = historyService;
 		_localizationService = localizationService;
 		_notificationService = notificationService;
-		_plugin = vsn;
+		_plugin = plugin;
 	}
 
 	private static string GetViewPath(string viewName)
@@ -47,32 +48,30 @@ public class HandlerbundLegalTextsHistoryController : BaseAdminController
 		string text = await _plugin.GetMessageAboutLicenceAsync();
 		if (!string.IsNullOrEmpty(text))
 		{
-			_notificationService.ErrorNotification(text, true, 0);
+			_notificationService.ErrorNotification(text);
 		}
 	}
 
-	[CheckPermission("Configuration.ManageSettings", CheckPermissionAttribute.CheckPermissionResultType.Default)]
+	[CheckPermission(StandardPermission.Configuration.MANAGE_SETTINGS)]
 	public async Task<IActionResult> List(int? topicId = null)
 	{
-		HbHistorySearchModel hbHistorySearchModel = new HbHistorySearchModel
+		HbHistorySearchModel model = new HbHistorySearchModel
 		{
 			TopicId = topicId.GetValueOrDefault()
 		};
-		HbHistorySearchModel model = hbHistorySearchModel;
 		await _modelFactory.PrepareHistorySearchModelAsync(model);
 		await DisplayLicenceMessageAsync();
 		return View(GetViewPath(global::a.auo("", 62357)), model);
 	}
 
 	[HttpPost]
-	[CheckPermission("Configuration.ManageSettings", CheckPermissionAttribute.CheckPermissionResultType.Default)]
+	[CheckPermission(StandardPermission.Configuration.MANAGE_SETTINGS)]
 	public async Task<IActionResult> HistoryList(HbHistorySearchModel searchModel)
 	{
-		HbHistoryListModel hbHistoryListModel = await _modelFactory.PrepareHistoryListModelAsync(searchModel);
-		return Json(hbHistoryListModel);
+		return Json(await _modelFactory.PrepareHistoryListModelAsync(searchModel));
 	}
 
-	[CheckPermission("Configuration.ManageSettings", CheckPermissionAttribute.CheckPermissionResultType.Default)]
+	[CheckPermission(StandardPermission.Configuration.MANAGE_SETTINGS)]
 	public async Task<IActionResult> View(int id)
 	{
 		HbHistory hbHistory = await _historyService.GetByIdAsync(id);
@@ -85,17 +84,17 @@ public class HandlerbundLegalTextsHistoryController : BaseAdminController
 	}
 
 	[HttpPost]
-	[CheckPermission("Configuration.ManageSettings", CheckPermissionAttribute.CheckPermissionResultType.Default)]
+	[CheckPermission(StandardPermission.Configuration.MANAGE_SETTINGS)]
 	public async Task<IActionResult> Restore(int id)
 	{
 		var (success, message) = await _syncService.RestoreAsync(id);
 		if (success)
 		{
-			_notificationService.SuccessNotification(message, true, 0);
+			_notificationService.SuccessNotification(message);
 		}
 		else
 		{
-			_notificationService.ErrorNotification(message, true, 0);
+			_notificationService.ErrorNotification(message);
 		}
 		return RedirectToAction(global::a.auo("", 58822), new
 		{
@@ -104,20 +103,20 @@ public class HandlerbundLegalTextsHistoryController : BaseAdminController
 	}
 
 	[HttpPost]
-	[CheckPermission("Configuration.ManageSettings", CheckPermissionAttribute.CheckPermissionResultType.Default)]
+	[CheckPermission(StandardPermission.Configuration.MANAGE_SETTINGS)]
 	public async Task<IActionResult> Delete(int id)
 	{
 		HbHistory hbHistory = await _historyService.GetByIdAsync(id);
 		if (hbHistory != null)
 		{
 			await _historyService.DeleteAsync(hbHistory);
-			_notificationService.SuccessNotification(await _localizationService.GetResourceAsync(global::a.auo("", 57495)), true, 0);
+			_notificationService.SuccessNotification(await _localizationService.GetResourceAsync(global::a.auo("", 57495)));
 		}
 		return RedirectToAction(global::a.auo("", 58135));
 	}
 
 	[HttpPost]
-	[CheckPermission("Configuration.ManageSettings", CheckPermissionAttribute.CheckPermissionResultType.Default)]
+	[CheckPermission(StandardPermission.Configuration.MANAGE_SETTINGS)]
 	public async Task<IActionResult> DeleteSelected(ICollection<int> selectedIds)
 	{
 		if (selectedIds == null || !selectedIds.Any())

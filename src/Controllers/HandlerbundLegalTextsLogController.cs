@@ -8,6 +8,7 @@ using MelveVo.Plugin.Misc.HandlerbundLegalTexts.Services;
 using Microsoft.AspNetCore.Mvc;
 using Nop.Services.Localization;
 using Nop.Services.Messages;
+using Nop.Services.Security;
 using Nop.Web.Areas.Admin.Controllers;
 using Nop.Web.Framework.Mvc.Filters;
 
@@ -25,13 +26,13 @@ public class HandlerbundLegalTextsLogController : BaseAdminController
 
 	private readonly TestDataPlugin _plugin;
 
-	public HandlerbundLegalTextsLogController(IHandlerbundModelFactory modelFactory, IHbLogService logService, ILocalizationService localizationService, INotificationService notificationService, TestDataPlugin vsn)
+	public HandlerbundLegalTextsLogController(IHandlerbundModelFactory modelFactory, IHbLogService logService, ILocalizationService localizationService, INotificationService notificationService, TestDataPlugin plugin)
 	{
 		_modelFactory = modelFactory;
 		_logService = logService;
 		_localizationService = localizationService;
 		_notificationService = notificationService;
-		_plugin = vsn;
+		_plugin = plugin;
 	}
 
 	private static string GetViewPath(string viewName)
@@ -44,32 +45,30 @@ public class HandlerbundLegalTextsLogController : BaseAdminController
 		string text = await _plugin.GetMessageAboutLicenceAsync();
 		if (!string.IsNullOrEmpty(text))
 		{
-			_notificationService.ErrorNotification(text, true, 0);
+			_notificationService.ErrorNotification(text);
 		}
 	}
 
-	[CheckPermission("Configuration.ManageSettings", CheckPermissionAttribute.CheckPermissionResultType.Default)]
+	[CheckPermission(StandardPermission.Configuration.MANAGE_SETTINGS)]
 	public async Task<IActionResult> List(int? topicId = null)
 	{
-		HbLogSearchModel hbLogSearchModel = new HbLogSearchModel();
-		int? num = topicId;
-		int num2 = 0;
-		hbLogSearchModel.TopicId = ((num.GetValueOrDefault() > num2 && num.HasValue) ? topicId : null);
-		HbLogSearchModel model = hbLogSearchModel;
+		HbLogSearchModel model = new HbLogSearchModel
+		{
+			TopicId = topicId > 0 ? topicId : null
+		};
 		await _modelFactory.PrepareLogSearchModelAsync(model);
 		await DisplayLicenceMessageAsync();
 		return View(GetViewPath(global::a.auo("", 59308)), model);
 	}
 
 	[HttpPost]
-	[CheckPermission("Configuration.ManageSettings", CheckPermissionAttribute.CheckPermissionResultType.Default)]
+	[CheckPermission(StandardPermission.Configuration.MANAGE_SETTINGS)]
 	public async Task<IActionResult> LogList(HbLogSearchModel searchModel)
 	{
-		HbLogListModel hbLogListModel = await _modelFactory.PrepareLogListModelAsync(searchModel);
-		return Json(hbLogListModel);
+		return Json(await _modelFactory.PrepareLogListModelAsync(searchModel));
 	}
 
-	[CheckPermission("Configuration.ManageSettings", CheckPermissionAttribute.CheckPermissionResultType.Default)]
+	[CheckPermission(StandardPermission.Configuration.MANAGE_SETTINGS)]
 	public async Task<IActionResult> View(int id)
 	{
 		HbLog hbLog = await _logService.GetByIdAsync(id);
@@ -82,20 +81,20 @@ public class HandlerbundLegalTextsLogController : BaseAdminController
 	}
 
 	[HttpPost]
-	[CheckPermission("Configuration.ManageSettings", CheckPermissionAttribute.CheckPermissionResultType.Default)]
+	[CheckPermission(StandardPermission.Configuration.MANAGE_SETTINGS)]
 	public async Task<IActionResult> Delete(int id)
 	{
 		HbLog hbLog = await _logService.GetByIdAsync(id);
 		if (hbLog != null)
 		{
 			await _logService.DeleteAsync(hbLog);
-			_notificationService.SuccessNotification(await _localizationService.GetResourceAsync(global::a.auo("", 61616)), true, 0);
+			_notificationService.SuccessNotification(await _localizationService.GetResourceAsync(global::a.auo("", 61616)));
 		}
 		return RedirectToAction(global::a.auo("", 59463));
 	}
 
 	[HttpPost]
-	[CheckPermission("Configuration.ManageSettings", CheckPermissionAttribute.CheckPermissionResultType.Default)]
+	[CheckPermission(StandardPermission.Configuration.MANAGE_SETTINGS)]
 	public async Task<IActionResult> DeleteSelected(ICollection<int> selectedIds)
 	{
 		if (selectedIds == null || !selectedIds.Any())
@@ -110,7 +109,7 @@ public class HandlerbundLegalTextsLogController : BaseAdminController
 	}
 
 	[HttpPost]
-	[CheckPermission("Configuration.ManageSettings", CheckPermissionAttribute.CheckPermissionResultType.Default)]
+	[CheckPermission(StandardPermission.Configuration.MANAGE_SETTINGS)]
 	public async Task<IActionResult> ClearAll()
 	{
 		await _logService.ClearAsync();

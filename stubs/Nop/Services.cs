@@ -121,8 +121,8 @@ namespace Nop.Services.Messages
     /// <summary>Messages shown to the admin on the next page.</summary>
     public interface INotificationService
     {
-        void SuccessNotification(string message, bool encode = true, int timeout = 0);
-        void ErrorNotification(string message, bool encode = true, int timeout = 0);
+        void SuccessNotification(string message);
+        void ErrorNotification(string message);
         Task ErrorNotificationAsync(Exception exception, bool logException = true);
     }
 }

@@ -44,17 +44,10 @@ namespace Nop.Web.Framework.Mvc.Filters
     /// <summary>Lets the action run only when the current user has the permission.</summary>
     public class CheckPermissionAttribute : TypeFilterAttribute
     {
-        public CheckPermissionAttribute(string permissionSystemName, CheckPermissionResultType resultType = CheckPermissionResultType.Default)
+        public CheckPermissionAttribute(string permissionSystemName)
             : base(typeof(CheckPermissionFilter))
         {
             Arguments = [permissionSystemName];
-        }
-
-        public enum CheckPermissionResultType
-        {
-            Default,
-            Json,
-            Text
         }
 
         private class CheckPermissionFilter(string permissionSystemName, IPermissionService permissionService) : IAsyncAuthorizationFilter

@@ -342,13 +342,13 @@ public class MiscServices(HostData data, IWebHostEnvironment environment, ILogge
         return Task.CompletedTask;
     }
 
-    public void SuccessNotification(string message, bool encode = true, int timeout = 0)
+    public void SuccessNotification(string message)
     {
         lock (data.Notifications)
             data.Notifications.Add((true, message));
     }
 
-    public void ErrorNotification(string message, bool encode = true, int timeout = 0)
+    public void ErrorNotification(string message)
     {
         lock (data.Notifications)
             data.Notifications.Add((false, message));
