@@ -16,20 +16,20 @@ public class HandlerbundLegalTextsViewComponent : NopViewComponent
     private readonly IHandlerbundModelFactory _modelFactory;
     private readonly ISettingService _settingService;
     private readonly IStoreContext _storeContext;
-    private readonly TestDataPlugin _hbt;
+    private readonly TestDataPlugin _plugin;
 
     public HandlerbundLegalTextsViewComponent(
         FNSLogger fnsLogger,
         IHandlerbundModelFactory modelFactory,
         ISettingService settingService,
         IStoreContext storeContext,
-        TestDataPlugin vsn)
+        TestDataPlugin plugin)
     {
         _logger = fnsLogger;
         _modelFactory = modelFactory;
         _settingService = settingService;
         _storeContext = storeContext;
-        _hbt = vsn;
+        _plugin = plugin;
     }
 
     public async Task<IViewComponentResult> InvokeAsync(string widgetZone, object additionalData)
@@ -65,7 +65,7 @@ public class HandlerbundLegalTextsViewComponent : NopViewComponent
         if (!setting.Enabled || setting.TextMode != HbTextMode.Classes || string.IsNullOrWhiteSpace(setting.ClassesCss))
             return Content(string.Empty);
 
-        var status = await _hbt.GetLicenseStatusAsync();
+        var status = await _plugin.GetLicenseStatusAsync();
         if (status == LicenseStatus.Expired || status == LicenseStatus.TrialExpired)
             return Content(string.Empty);
 

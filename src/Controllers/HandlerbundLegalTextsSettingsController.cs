@@ -45,7 +45,7 @@ namespace MelveVo.Plugin.Misc.HandlerbundLegalTexts.Controllers
         private readonly IStaticCacheManager _staticCacheManager;
         private readonly IStoreContext _storeContext;
         private readonly ITopicService _topicService;
-        private readonly TestDataPlugin _testData;
+        private readonly TestDataPlugin _plugin;
 
         #endregion
 
@@ -63,7 +63,7 @@ namespace MelveVo.Plugin.Misc.HandlerbundLegalTexts.Controllers
             IStaticCacheManager staticCacheManager,
             IStoreContext storeContext,
             ITopicService topicService,
-            TestDataPlugin testData)
+            TestDataPlugin plugin)
         {
             //@formatter:off
             _logger               = fnsLogger;
@@ -77,7 +77,7 @@ namespace MelveVo.Plugin.Misc.HandlerbundLegalTexts.Controllers
             _staticCacheManager   = staticCacheManager;
             _storeContext         = storeContext;
             _topicService         = topicService;
-            _testData             = testData;
+            _plugin               = plugin;
             //@formatter:on
         }
 
@@ -107,9 +107,9 @@ namespace MelveVo.Plugin.Misc.HandlerbundLegalTexts.Controllers
         /// <summary>
         /// Zeigt einen Lizenzhinweis als Fehlermeldung an, falls vorhanden.
         /// </summary>
-        private async Task AddSuccessAsync()
+        private async Task DisplayLicenceMessageAsync()
         {
-            var errorMessage = await _testData.GetMessageAboutLicenceAsync();
+            var errorMessage = await _plugin.GetMessageAboutLicenceAsync();
 
             if (!string.IsNullOrEmpty(errorMessage))
             {
@@ -124,17 +124,17 @@ namespace MelveVo.Plugin.Misc.HandlerbundLegalTexts.Controllers
         /// Speichert die Konfigurationsparameter und die Dokumentzuordnungen.
         /// Aktivierung und Zugangstoken werden pro Store überschreibbar gespeichert.
         /// </summary>
-        private async Task ApplyStoreSettingsAsync(MelveVo.Plugin.Misc.HandlerbundLegalTexts.Models.ConfigurationModel model, int storeScope)
+        private async Task ApplyStoreSettingsAsync(ConfigurationModel model, int storeScope)
         {
-            var settings = await _settingService.LoadSettingAsync<global::MelveVo.Plugin.Misc.HandlerbundLegalTexts.HandlerbundLegalTextsSettings>(storeScope);
+            var settings = await _settingService.LoadSettingAsync<HandlerbundLegalTextsSettings>(storeScope);
             settings.Enabled = model.Enabled;
             settings.AccessToken = model.AccessToken?.Trim() ?? string.Empty;
             settings.ApiKey = (model.ApiKey?.Trim()) ?? string.Empty;
 
             var apiUrl = model.ApiUrl?.Trim();
-            settings.ApiUrl = MelveVo.Plugin.Misc.HandlerbundLegalTexts.Api.HaendlerbundApiClient.IsValidApiUrl(apiUrl)
+            settings.ApiUrl = HaendlerbundApiClient.IsValidApiUrl(apiUrl)
                               ? apiUrl
-                              : MelveVo.Plugin.Misc.HandlerbundLegalTexts.Api.HaendlerbundApiClient.DefaultApiUrl;
+                              : HaendlerbundApiClient.DefaultApiUrl;
 
             settings.TextMode            = ToEnumOrDefault<HbTextMode>(model.TextModeId, HbTextMode.Default);
             settings.ClassesCss          = (model.ClassesCss ?? string.Empty)
@@ -173,11 +173,7 @@ namespace MelveVo.Plugin.Misc.HandlerbundLegalTexts.Controllers
             await _settingService.ClearCacheAsync();
             await _staticCacheManager.RemoveAsync(NopSettingsDefaults.SettingsAllAsDictionaryCacheKey);
 
-            //@formatter:off
-            IEnumerable<HbDocumentModel> _Documents = model.Documents;
-            _Documents = (_Documents ?? Enumerable.Empty<HbDocumentModel>());
-            foreach (var docModel in _Documents)
-            //@formatter:on
+            foreach (var docModel in model.Documents ?? Enumerable.Empty<HbDocumentModel>())
             {
                 var document = await _documentService.GetByIdAsync(docModel.Id);
                 if (document is null)
@@ -235,7 +231,7 @@ namespace MelveVo.Plugin.Misc.HandlerbundLegalTexts.Controllers
         }
 
 
-        private async Task ValidateModelAsync(MelveVo.Plugin.Misc.HandlerbundLegalTexts.Models.ConfigurationModel model)
+        private async Task ValidateModelAsync(ConfigurationModel model)
         {
             model.AccessToken = model.AccessToken?.Trim() ?? string.Empty;
             if (model.AccessToken.Length > 0 && !HaendlerbundDemoData.IsDemoToken(model.AccessToken) && !AccessTokenPattern.IsMatch(model.AccessToken))
@@ -269,7 +265,7 @@ namespace MelveVo.Plugin.Misc.HandlerbundLegalTexts.Controllers
             var activeStoreScope = await _storeContext.GetActiveStoreScopeConfigurationAsync();
 
             var model = await PrepareConfigurationModelAsync(activeStoreScope);
-            await AddSuccessAsync();
+            await DisplayLicenceMessageAsync();
 
             return View(ViewPath("Configure"), model);
         }
@@ -281,9 +277,9 @@ namespace MelveVo.Plugin.Misc.HandlerbundLegalTexts.Controllers
         {
             var model = await _modelFactory.PrepareConfigurationModelAsync(storeScope);
 
-            model.LicenseStatus = await _testData.GetLicenseStatusAsync();
-            model.StoreUrl = await _testData.GetStoreUrlAsync();
-            model.TrialPeriodEnd = _testData.GetTrialPeriodEnd();
+            model.LicenseStatus = await _plugin.GetLicenseStatusAsync();
+            model.StoreUrl = await _plugin.GetStoreUrlAsync();
+            model.TrialPeriodEnd = _plugin.GetTrialPeriodEnd();
 
             return model;
         }
@@ -307,7 +303,7 @@ namespace MelveVo.Plugin.Misc.HandlerbundLegalTexts.Controllers
 
             await ApplyStoreSettingsAsync(model, storeScope);
 
-            await _testData.RefreshRegisterAsync();
+            await _plugin.RefreshRegisterAsync();
             _notificationService.SuccessNotification(
                 await _localizationService.GetResourceAsync(SETTINGSPREFIX + "Config.Saved"));
 
@@ -484,11 +480,11 @@ namespace MelveVo.Plugin.Misc.HandlerbundLegalTexts.Controllers
         [CheckPermission(StandardPermission.Configuration.MANAGE_SETTINGS)]
         public async Task<IActionResult> ExtendTrial()
         {
-            if (!await _testData.RenewTrialPeriodAsync())
+            if (!await _plugin.RenewTrialPeriodAsync())
             {
-                if (_testData.HasErrors())
+                if (_plugin.HasErrors())
                 {
-                    foreach (var error in _testData.GetErrors())
+                    foreach (var error in _plugin.GetErrors())
                     {
                         _notificationService.ErrorNotification(error);
                     }

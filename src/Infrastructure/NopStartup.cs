@@ -34,7 +34,7 @@ public class NopStartup : INopStartup
         // Factory
         services.AddScoped<IHandlerbundModelFactory, HandlerbundModelFactory>();
 
-        // Plugin initial data
+        // Plugin
         services.AddScoped<TestDataPlugin>();
 
         // Logger
