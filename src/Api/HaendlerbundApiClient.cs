@@ -76,7 +76,7 @@ public class HaendlerbundApiClient
 
         if (HaendlerbundDemoData.IsDemoToken(accessToken))
         {
-            result.HttpStatus = 200;
+            result.HttpStatus = (int)HttpStatusCode.OK;
             return Read(action, result, demoAnswer());
         }
 

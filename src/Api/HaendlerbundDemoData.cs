@@ -14,7 +14,7 @@ public static class HaendlerbundDemoData
         ("zahlung", "Zahlungsinformationen", "Verfügbare Zahlungsmethoden")
     ];
 
-    private static readonly string[] Languages = ["de"];
+    private static readonly string[] Languages = [HandlerbundLegalTextsDefaults.GermanLanguageCode];
 
     private static string FormatHeading(string text, HbTextMode textMode)
         => textMode != HbTextMode.Classes
@@ -32,7 +32,7 @@ public static class HaendlerbundDemoData
             : "<p class=\"hb-paragraph\">" + text + "</p>";
 
     public static bool IsDemoToken(string? accessToken)
-        => string.Equals(accessToken?.Trim(), "demo", StringComparison.OrdinalIgnoreCase);
+        => string.Equals(accessToken?.Trim(), HandlerbundLegalTextsDefaults.DemoToken, StringComparison.OrdinalIgnoreCase);
 
     public static IList<HaendlerbundDocumentInfo> GetDocuments()
         => Documents

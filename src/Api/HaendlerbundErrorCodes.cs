@@ -4,11 +4,11 @@ public static class HaendlerbundErrorCodes
 {
     public static readonly string[] ApiCodes =
     [
-        "SHOP_NOT_FOUND",
-        "WRONG_API_KEY",
-        "DOCUMENT_NOT_AVAILABLE",
-        "LANG_NOT_AVAILABLE",
-        "DOCUMENT_AVAILABLE"
+        ShopNotFound,
+        WrongApiKey,
+        DocumentNotAvailable,
+        LangNotAvailable,
+        DocumentAvailable
     ];
 
     public const string ShopNotFound = "SHOP_NOT_FOUND";

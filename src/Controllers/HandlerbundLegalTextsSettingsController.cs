@@ -32,7 +32,7 @@ namespace MelveVo.Plugin.Misc.HandlerbundLegalTexts.Controllers
         #region Private Fields
 
         private const string SETTINGSPREFIX =
-            "Admin.MelveVo.Plugin.Misc.HandlerbundLegalTexts.";
+            InstallLocaleResources.Prefix;
 
         private readonly FNSLogger _logger;
         private readonly IHandlerbundModelFactory _modelFactory;
@@ -145,7 +145,7 @@ namespace MelveVo.Plugin.Misc.HandlerbundLegalTexts.Controllers
             settings.PrimaryLanguageCode = string.IsNullOrEmpty(languageCode)
                                            || languageCode.Length != 2
                                            || !languageCode.All(char.IsAsciiLetterLower)
-                                               ? "de"
+                                               ? HandlerbundLegalTextsDefaults.GermanLanguageCode
                                                : languageCode;
             settings.CreateBackups          = model.CreateBackups;
             settings.HistoryKeepVersions    = Math.Clamp(model.HistoryKeepVersions, 1, 100);

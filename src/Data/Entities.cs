@@ -18,10 +18,10 @@ public class HbDocumentBuilder : NopEntityBuilder<HbDocument>
     public override void MapEntity(CreateTableExpressionBuilder table)
     {
         table
-            .WithColumn(nameof(HbDocument.DocumentId)).AsString(50).NotNullable()
-            .WithColumn(nameof(HbDocument.DocumentName)).AsString(400).Nullable()
-            .WithColumn(nameof(HbDocument.AvailableLanguages)).AsString(200).Nullable()
-            .WithColumn(nameof(HbDocument.LastMessage)).AsString(1000).Nullable();
+            .WithColumn(nameof(HbDocument.DocumentId)).AsString(HandlerbundLegalTextsDefaults.MaxDocumentIdLength).NotNullable()
+            .WithColumn(nameof(HbDocument.DocumentName)).AsString(HandlerbundLegalTextsDefaults.MaxDocumentNameLength).Nullable()
+            .WithColumn(nameof(HbDocument.AvailableLanguages)).AsString(HandlerbundLegalTextsDefaults.MaxLanguagesLength).Nullable()
+            .WithColumn(nameof(HbDocument.LastMessage)).AsString(HandlerbundLegalTextsDefaults.MaxMessageLength).Nullable();
     }
 }
 
@@ -37,11 +37,11 @@ public class HbHistoryBuilder : NopEntityBuilder<HbHistory>
     public override void MapEntity(CreateTableExpressionBuilder table)
     {
         table
-            .WithColumn(nameof(HbHistory.DocumentId)).AsString(50).Nullable()
-            .WithColumn(nameof(HbHistory.DocumentName)).AsString(400).Nullable()
-            .WithColumn(nameof(HbHistory.LanguageCode)).AsString(10).Nullable()
-            .WithColumn(nameof(HbHistory.OldBodyHash)).AsString(64).Nullable()
-            .WithColumn(nameof(HbHistory.NewBodyHash)).AsString(64).Nullable();
+            .WithColumn(nameof(HbHistory.DocumentId)).AsString(HandlerbundLegalTextsDefaults.MaxDocumentIdLength).Nullable()
+            .WithColumn(nameof(HbHistory.DocumentName)).AsString(HandlerbundLegalTextsDefaults.MaxDocumentNameLength).Nullable()
+            .WithColumn(nameof(HbHistory.LanguageCode)).AsString(HandlerbundLegalTextsDefaults.MaxLanguageCodeLength).Nullable()
+            .WithColumn(nameof(HbHistory.OldBodyHash)).AsString(HandlerbundLegalTextsDefaults.HashLength).Nullable()
+            .WithColumn(nameof(HbHistory.NewBodyHash)).AsString(HandlerbundLegalTextsDefaults.HashLength).Nullable();
     }
 }
 
@@ -57,10 +57,10 @@ public class HbLogBuilder : NopEntityBuilder<HbLog>
     public override void MapEntity(CreateTableExpressionBuilder table)
     {
         table
-            .WithColumn(nameof(HbLog.DocumentId)).AsString(50).Nullable()
-            .WithColumn(nameof(HbLog.DocumentName)).AsString(400).Nullable()
-            .WithColumn(nameof(HbLog.LanguageCode)).AsString(10).Nullable()
-            .WithColumn(nameof(HbLog.Message)).AsString(1000).Nullable();
+            .WithColumn(nameof(HbLog.DocumentId)).AsString(HandlerbundLegalTextsDefaults.MaxDocumentIdLength).Nullable()
+            .WithColumn(nameof(HbLog.DocumentName)).AsString(HandlerbundLegalTextsDefaults.MaxDocumentNameLength).Nullable()
+            .WithColumn(nameof(HbLog.LanguageCode)).AsString(HandlerbundLegalTextsDefaults.MaxLanguageCodeLength).Nullable()
+            .WithColumn(nameof(HbLog.Message)).AsString(HandlerbundLegalTextsDefaults.MaxMessageLength).Nullable();
     }
 }
 

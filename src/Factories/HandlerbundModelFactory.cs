@@ -28,7 +28,7 @@ public class HandlerbundModelFactory : IHandlerbundModelFactory
     /// <summary>
     /// Resource name prefix.
     /// </summary>
-    private const string RESOURCE_NAME = "Admin.MelveVo.Plugin.Misc.HandlerbundLegalTexts.";
+    private const string RESOURCE_NAME = InstallLocaleResources.Prefix;
 
     /// <summary>
     /// Schedule task type.
@@ -269,7 +269,7 @@ public class HandlerbundModelFactory : IHandlerbundModelFactory
             .Select(language => CleanLanguageCode(language.UniqueSeoCode))
             .Where(code => code != null)
             .ToHashSet();
-        var primaryLanguage = CleanLanguageCode(globalSettings.PrimaryLanguageCode) ?? "de";
+        var primaryLanguage = CleanLanguageCode(globalSettings.PrimaryLanguageCode) ?? HandlerbundLegalTextsDefaults.GermanLanguageCode;
         var noTopicText = await Text("Documents.NoTopic");
         var createTopicText = await Text("Documents.CreateTopic");
 
@@ -322,7 +322,7 @@ public class HandlerbundModelFactory : IHandlerbundModelFactory
             {
                 documentModel.UnmatchedLanguages = row.AvailableLanguages
                     .Split(',', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries)
-                    .Where(code => code != "de" && code != primaryLanguage && !storeLanguageCodes.Contains(code))
+                    .Where(code => code != HandlerbundLegalTextsDefaults.GermanLanguageCode && code != primaryLanguage && !storeLanguageCodes.Contains(code))
                     .ToList();
             }
 

@@ -30,7 +30,7 @@ public class AdminMenuCreatedEventConsumer : IConsumer<AdminMenuCreatedEvent>
             return;
 
         var pluginsNode = eventMessage.RootMenuItem;
-        var companyNode = pluginsNode.ChildNodes.FirstOrDefault(x => x.SystemName == "Handlerbund");
+        var companyNode = pluginsNode.ChildNodes.FirstOrDefault(x => x.SystemName == HandlerbundLegalTextsDefaults.MenuKey);
         if (companyNode == null)
         {
             // Create the Handlerbund menu entry

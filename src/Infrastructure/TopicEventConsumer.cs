@@ -49,7 +49,7 @@ public class TopicEventConsumer : IConsumer<EntityDeletedEvent<Topic>>
                 document.TopicId = 0;
                 document.Enabled = false;
                 document.Status = HbDocumentStatus.TopicMissing;
-                document.LastMessage = CommonHelper.EnsureMaximumLength(message, 1000);
+                document.LastMessage = CommonHelper.EnsureMaximumLength(message, HandlerbundLegalTextsDefaults.MaxMessageLength);
                 await _documentService.UpdateAsync(document);
 
                 await _logService.InsertAsync(new HbLog

@@ -22,7 +22,7 @@ public class HandlerbundSyncService : IHandlerbundSyncService
 {
     #region Fields
 
-    private const string RESOURCE_PREFIX = "Admin.MelveVo.Plugin.Misc.HandlerbundLegalTexts.";
+    private const string RESOURCE_PREFIX = InstallLocaleResources.Prefix;
 
     private readonly HaendlerbundApiClient _apiClient;
     private readonly IHbDocumentService _documentService;
@@ -133,7 +133,7 @@ public class HandlerbundSyncService : IHandlerbundSyncService
         foreach (var part in (value ?? string.Empty).Split(';', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries))
         {
             var pair = part.Split(':');
-            if (pair.Length == 2 && int.TryParse(pair[0], out var languageId) && pair[1].Length == 64)
+            if (pair.Length == 2 && int.TryParse(pair[0], out var languageId) && pair[1].Length == HandlerbundLegalTextsDefaults.HashLength)
                 result[languageId] = pair[1];
         }
 
@@ -216,7 +216,7 @@ public class HandlerbundSyncService : IHandlerbundSyncService
             document.TopicId = 0;
             document.Enabled = false;
             document.Status = HbDocumentStatus.TopicMissing;
-            document.LastMessage = CommonHelper.EnsureMaximumLength(missingMessage, 1000);
+            document.LastMessage = CommonHelper.EnsureMaximumLength(missingMessage, HandlerbundLegalTextsDefaults.MaxMessageLength);
             document.LastCheckedOnUtc = now;
             await _documentService.UpdateAsync(document);
             return;
@@ -241,7 +241,7 @@ public class HandlerbundSyncService : IHandlerbundSyncService
             var languageMessage = await GetErrorMessageAsync(languagesResult.ErrorCode, languagesResult.HttpStatus);
             await LogAsync(scope, HbLogType.TextTransfer, HbLogLevel.Error, source, languageMessage, languagesResult.GetDetails(), document, topicId: topic.Id);
             document.Status = HbDocumentStatus.Error;
-            document.LastMessage = CommonHelper.EnsureMaximumLength(languageMessage, 1000);
+            document.LastMessage = CommonHelper.EnsureMaximumLength(languageMessage, HandlerbundLegalTextsDefaults.MaxMessageLength);
             document.LastCheckedOnUtc = now;
             await _documentService.UpdateAsync(document);
             return;
@@ -254,7 +254,7 @@ public class HandlerbundSyncService : IHandlerbundSyncService
                 await GetErrorMessageAsync(languagesResult.ErrorCode, languagesResult.HttpStatus), languagesResult.GetDetails(), document, topicId: topic.Id);
         }
 
-        document.AvailableLanguages = CommonHelper.EnsureMaximumLength(string.Join(',', available), 200);
+        document.AvailableLanguages = CommonHelper.EnsureMaximumLength(string.Join(',', available), HandlerbundLegalTextsDefaults.MaxLanguagesLength);
 
         // The configured primary language if the document offers it, else German.
         var primary = NormalizeLanguageCode(settings.PrimaryLanguageCode);
@@ -299,7 +299,7 @@ public class HandlerbundSyncService : IHandlerbundSyncService
                 cleaned = HbHtmlCleaner.Clean(downloadResult.Body);
                 if (HbHtmlCleaner.IsFullPage(cleaned))
                     rejectionCode = HaendlerbundErrorCodes.InvalidResponse;
-                else if (HbHtmlCleaner.VisibleLength(cleaned) < 100)
+                else if (HbHtmlCleaner.VisibleLength(cleaned) < HandlerbundLegalTextsDefaults.MinTextLength)
                     rejectionCode = HaendlerbundErrorCodes.ResponseTooShort;
             }
 
@@ -368,7 +368,7 @@ public class HandlerbundSyncService : IHandlerbundSyncService
 
         document.LastTextHashes = FormatHashes(hashes);
         document.Status = lastError != null ? HbDocumentStatus.Error : written ? HbDocumentStatus.Ok : HbDocumentStatus.Unchanged;
-        document.LastMessage = CommonHelper.EnsureMaximumLength(lastError ?? await GetResourceAsync(written ? "Updated" : "Unchanged"), 1000);
+        document.LastMessage = CommonHelper.EnsureMaximumLength(lastError ?? await GetResourceAsync(written ? "Updated" : "Unchanged"), HandlerbundLegalTextsDefaults.MaxMessageLength);
         document.LastCheckedOnUtc = now;
         if (written)
             document.LastChangedOnUtc = now;
@@ -611,7 +611,7 @@ public class HandlerbundSyncService : IHandlerbundSyncService
                         try
                         {
                             row.Status = HbDocumentStatus.Error;
-                            row.LastMessage = CommonHelper.EnsureMaximumLength(exception.Message, 1000);
+                            row.LastMessage = CommonHelper.EnsureMaximumLength(exception.Message, HandlerbundLegalTextsDefaults.MaxMessageLength);
                             row.LastCheckedOnUtc = DateTime.UtcNow;
                             await _documentService.UpdateAsync(row);
                         }

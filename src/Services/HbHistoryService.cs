@@ -20,9 +20,9 @@ public class HbHistoryService : IHbHistoryService
     {
         ArgumentNullException.ThrowIfNull(history);
 
-        history.DocumentId = CommonHelper.EnsureMaximumLength(history.DocumentId, 50);
-        history.DocumentName = CommonHelper.EnsureMaximumLength(history.DocumentName, 400);
-        history.LanguageCode = CommonHelper.EnsureMaximumLength(history.LanguageCode, 10);
+        history.DocumentId = CommonHelper.EnsureMaximumLength(history.DocumentId, HandlerbundLegalTextsDefaults.MaxDocumentIdLength);
+        history.DocumentName = CommonHelper.EnsureMaximumLength(history.DocumentName, HandlerbundLegalTextsDefaults.MaxDocumentNameLength);
+        history.LanguageCode = CommonHelper.EnsureMaximumLength(history.LanguageCode, HandlerbundLegalTextsDefaults.MaxLanguageCodeLength);
         if (history.CreatedOnUtc == default)
         {
             history.CreatedOnUtc = DateTime.UtcNow;

@@ -71,11 +71,11 @@ public class HbLogService : IHbLogService
             if (!shouldLog)
                 return;
 
-            logItem.DocumentId = CommonHelper.EnsureMaximumLength(logItem.DocumentId, 50);
-            logItem.DocumentName = CommonHelper.EnsureMaximumLength(logItem.DocumentName, 400);
-            logItem.LanguageCode = CommonHelper.EnsureMaximumLength(logItem.LanguageCode, 10);
-            logItem.Message = CommonHelper.EnsureMaximumLength(logItem.Message, 1000);
-            logItem.Details = CommonHelper.EnsureMaximumLength(logItem.Details, 20000);
+            logItem.DocumentId = CommonHelper.EnsureMaximumLength(logItem.DocumentId, HandlerbundLegalTextsDefaults.MaxDocumentIdLength);
+            logItem.DocumentName = CommonHelper.EnsureMaximumLength(logItem.DocumentName, HandlerbundLegalTextsDefaults.MaxDocumentNameLength);
+            logItem.LanguageCode = CommonHelper.EnsureMaximumLength(logItem.LanguageCode, HandlerbundLegalTextsDefaults.MaxLanguageCodeLength);
+            logItem.Message = CommonHelper.EnsureMaximumLength(logItem.Message, HandlerbundLegalTextsDefaults.MaxMessageLength);
+            logItem.Details = CommonHelper.EnsureMaximumLength(logItem.Details, HandlerbundLegalTextsDefaults.MaxLoggedDetailsLength);
 
             if (logItem.CreatedOnUtc == default)
                 logItem.CreatedOnUtc = DateTime.UtcNow;
