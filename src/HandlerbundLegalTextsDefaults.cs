@@ -49,8 +49,8 @@ public static class HandlerbundLegalTextsDefaults
     public static class LocaleKeys
     {
         public const string AdminMenuItem = "Admin.MelveVo.Plugin.Misc.HandlerbundLegalTexts.Menu.Item";
-        public const string AdminMenuSyncProducts = "Admin.MelveVo.Plugin.Misc.HandlerbundLegalTexts.Menu.History";
-        public const string AdminOverview = "Admin.MelveVo.Plugin.Misc.HandlerbundLegalTexts.Menu.Log";
+        public const string AdminMenuHistory = "Admin.MelveVo.Plugin.Misc.HandlerbundLegalTexts.Menu.History";
+        public const string AdminMenuLog = "Admin.MelveVo.Plugin.Misc.HandlerbundLegalTexts.Menu.Log";
         public const string AdminMenuSettings = "Admin.MelveVo.Plugin.Misc.HandlerbundLegalTexts.Menu.Configure";
         public const string LogMessageTopicMissing = "Admin.MelveVo.Plugin.Misc.HandlerbundLegalTexts.Log.TopicMissing";
     }

@@ -38,7 +38,7 @@ public class HandlerbundModelFactory : IHandlerbundModelFactory
     /// <summary>
     /// Customer attribute for a hidden topic info block.
     /// </summary>
-    private const string COOKIE_BLOCK_HIDE = HandlerbundLegalTextsDefaults.HideTopicBlockAttribute;
+    private const string HIDE_BLOCK_ATTRIBUTE = HandlerbundLegalTextsDefaults.HideTopicBlockAttribute;
 
     #endregion Constants
 
@@ -667,7 +667,7 @@ public class HandlerbundModelFactory : IHandlerbundModelFactory
             DocumentNames = string.Join(", ", documents.Select(document => document.DocumentName).Distinct()),
             LastCheckedOn = await ToUserDateTimeAsync(documents.Max(document => document.LastCheckedOnUtc)),
             LastChangedOn = await ToUserDateTimeAsync(documents.Max(document => document.LastChangedOnUtc)),
-            HideBlock = await _genericAttributeService.GetAttributeAsync<bool>(await _workContext.GetCurrentCustomerAsync(), COOKIE_BLOCK_HIDE, 0)
+            HideBlock = await _genericAttributeService.GetAttributeAsync<bool>(await _workContext.GetCurrentCustomerAsync(), HIDE_BLOCK_ATTRIBUTE, 0)
         };
     }
 

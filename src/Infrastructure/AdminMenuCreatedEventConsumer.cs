@@ -58,7 +58,7 @@ public class AdminMenuCreatedEventConsumer : IConsumer<AdminMenuCreatedEvent>
 
         pluginMenuItem.ChildNodes.Add(new AdminMenuItem
         {
-            Title = await _localizationService.GetResourceAsync(HandlerbundLegalTextsDefaults.LocaleKeys.AdminMenuSyncProducts),
+            Title = await _localizationService.GetResourceAsync(HandlerbundLegalTextsDefaults.LocaleKeys.AdminMenuHistory),
             Url = "/Admin/HandlerbundLegalTextsHistory/List",
             Visible = true,
             SystemName = "ZENDATRA.HaendlerbundActivity.SyncProducts",
@@ -67,7 +67,7 @@ public class AdminMenuCreatedEventConsumer : IConsumer<AdminMenuCreatedEvent>
 
         pluginMenuItem.ChildNodes.Add(new AdminMenuItem
         {
-            Title = await _localizationService.GetResourceAsync(HandlerbundLegalTextsDefaults.LocaleKeys.AdminOverview),
+            Title = await _localizationService.GetResourceAsync(HandlerbundLegalTextsDefaults.LocaleKeys.AdminMenuLog),
             Url = "/Admin/HandlerbundLegalTextsLog/List",
             Visible = true,
             SystemName = "ZENDATRA.HaendlerbundActivity.Index",

@@ -177,22 +177,22 @@ namespace MelveVo.Plugin.Misc.HandlerbundLegalTexts.Services
 
             if (UrlAttributes.Contains(name) || name.EndsWith(":href", StringComparison.Ordinal))
             {
-                string cssChars = NormalizeAttributeValue(value);
+                string normalizedUrl = NormalizeAttributeValue(value);
                 foreach (string prefix in CssUrlPrefixes)
                 {
-                    if (cssChars.StartsWith(prefix, StringComparison.Ordinal))
+                    if (normalizedUrl.StartsWith(prefix, StringComparison.Ordinal))
                         return true;
                 }
 
                 foreach (string scheme in UrlBlockedSchemes)
                 {
-                    if (cssChars.StartsWith(scheme, StringComparison.Ordinal))
+                    if (normalizedUrl.StartsWith(scheme, StringComparison.Ordinal))
                         return true;
                 }
 
-                if (cssChars.StartsWith("url(", StringComparison.Ordinal))
+                if (normalizedUrl.StartsWith("url(", StringComparison.Ordinal))
                 {
-                    if (!(name == "href" && cssChars.StartsWith("url(#", StringComparison.Ordinal)))
+                    if (!(name == "href" && normalizedUrl.StartsWith("url(#", StringComparison.Ordinal)))
                         return true;
                 }
             }
