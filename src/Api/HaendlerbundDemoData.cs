@@ -61,8 +61,7 @@ public static class HaendlerbundDemoData
     {
         var document = Documents.FirstOrDefault(item => item.DocumentId.Equals(documentId, StringComparison.OrdinalIgnoreCase));
 
-        return languageCode is not null
-            && !string.IsNullOrEmpty(languageCode)
+        return !string.IsNullOrEmpty(languageCode)
             && !languageCode.Equals("automatic", StringComparison.OrdinalIgnoreCase)
             ? FormatHeading(document.Description + " (Demo)", textMode)
                 + FormatParagraph("Dies ist ein Beispieltext in der gewählten Sprache.", textMode)

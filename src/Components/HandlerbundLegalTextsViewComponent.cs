@@ -48,7 +48,7 @@ public class HandlerbundLegalTextsViewComponent : NopViewComponent
             {
                 var settings = await _settingService.LoadSettingAsync<HandlerbundLegalTextsSettings>();
                 if (settings.showDebugInfo)
-                    await _logger.LogMessageAsync("" + widgetZone + " ⇒ " + exception.Message);
+                    await _logger.LogMessageAsync(widgetZone + " ⇒ " + exception.Message);
             }
             catch
             {

@@ -1,4 +1,3 @@
-using MelveVo.Plugin.Misc.HandlerbundLegalTexts.Domain;
 using Nop.Core;
 
 namespace MelveVo.Plugin.Misc.HandlerbundLegalTexts.Domain;

@@ -7,6 +7,7 @@ using Microsoft.AspNetCore.Mvc.Rendering;
 using Nop.Core;
 using Nop.Core.Domain.ScheduleTasks;
 using Nop.Core.Domain.Topics;
+using Nop.Services.Common;
 using Nop.Services.Configuration;
 using Nop.Services.Extensions;
 using Nop.Services.Helpers;
@@ -52,7 +53,7 @@ public class HandlerbundModelFactory : IHandlerbundModelFactory
     /// <summary>
     /// Generic attribute service.
     /// </summary>
-    private readonly Nop.Services.Common.IGenericAttributeService _genericAttributeService;
+    private readonly IGenericAttributeService _genericAttributeService;
 
     /// <summary>
     /// Sync service.
@@ -131,7 +132,7 @@ public class HandlerbundModelFactory : IHandlerbundModelFactory
     /// <param name="workContext">Work context.</param>
     public HandlerbundModelFactory(
         IDateTimeHelper dateTimeHelper,
-        Nop.Services.Common.IGenericAttributeService genericAttributeService,
+        IGenericAttributeService genericAttributeService,
         IHandlerbundSyncService syncService,
         IHbDocumentService documentService,
         IHbHistoryService historyService,

@@ -223,7 +223,7 @@ namespace MelveVo.Plugin.Misc.HandlerbundLegalTexts.Services
                 if (!long.TryParse(hex ? match.Groups[1].Value : match.Groups[2].Value, hex ? NumberStyles.HexNumber : NumberStyles.None, CultureInfo.InvariantCulture, out long code) || code <= 0 || code > 0x10_FFFF || code is >= 0xD800 and <= 0xDFFF)
                     return string.Empty;
                 return char.ConvertFromUtf32((int)code);
-            })).Replace("javascript:", "javascript:", StringComparison.Ordinal).Replace("data:", "data:", StringComparison.Ordinal).Replace("expression", "expression", StringComparison.Ordinal);
+            }));
 
             var normalized = new StringBuilder(decoded.Length);
             foreach (char ch in decoded)
